@@ -67,7 +67,7 @@ namespace Zalsatec.Caching
 						dictionary.Remove(lastEntry.Key);
 						cache.RemoveAt(cache.Count - 1);
 						IDisposable disposable;
-						if((disposable = (lastEntry as IDisposable)) != null)
+						if((disposable = (lastEntry.Value as IDisposable)) != null)
 						{
 							disposable.Dispose();
 						}
@@ -113,11 +113,11 @@ namespace Zalsatec.Caching
 			{
 				if(cache.Count > 0)
 				{
-					if(cache[0] is IDisposable)
+					if(cache[0].Value is IDisposable)
 					{
 						for(int i = 0;i < cache.Count;i++)
 						{
-							(cache[i] as IDisposable).Dispose();
+							(cache[i].Value as IDisposable)?.Dispose();
 						}
 					}
 
