@@ -66,11 +66,7 @@ namespace Zalsatec.Caching
 						CacheEntry lastEntry = cache[cache.Count - 1];
 						dictionary.Remove(lastEntry.Key);
 						cache.RemoveAt(cache.Count - 1);
-						IDisposable disposable;
-						if((disposable = (lastEntry.Value as IDisposable)) != null)
-						{
-							disposable.Dispose();
-						}
+						(lastEntry.Value as IDisposable)?.Dispose();
 
 					}
 					r = new CacheEntry()
